@@ -40,8 +40,7 @@ namespace belravo.Mobile.RAPISync.Core
         {
             if (!i_Source.Initialized)
                 m_LastError = new ApplicationException("Unable to connect to the Source folder!");
-
-            if (!i_Source.StoreRoot.Exists)
+            else if (!i_Source.StoreRoot.Exists)
                 m_LastError = new FileNotFoundException("Source path: " + i_Source.StoreRoot.ItemPath + " does not exist!");
 
             if (!i_Dest.Initialized)
