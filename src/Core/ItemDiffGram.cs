@@ -43,6 +43,12 @@ namespace belravo.Mobile.RAPISync.Core
                 if (!m_Source.IsPlaceholder)
                 {
                     m_Action = SyncAction.CopyToDestination;
+
+                    // the source only contributes: an existing destination is not overwritten
+                    if (i_Rule.Rule == SyncRule.RuleType.SourceContributesToDestination && !m_Destination.IsPlaceholder)
+                    {
+                        m_Action = SyncAction.Ignore;
+                    }
                 }
                 else if (m_Source.IsPlaceholder && !m_Destination.IsPlaceholder)
                 {

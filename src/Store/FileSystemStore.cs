@@ -95,7 +95,9 @@ namespace belravo.Mobile.RAPISync.Store
                 if (i_destination.IsPlaceholder)
                     MakePathTo(i_destination);
 
-                if (!i_destination.IsDirectory)
+                if (!i_destination.IsDirectory && i_source is CEStoreItem)
+                    RAPIUtils.Instance.RAPI.CopyFileFromDevice(i_destination.ItemPath, i_source.ItemPath, true);
+                else if (!i_destination.IsDirectory)
                     System.IO.File.Copy(i_source.ItemPath, i_destination.ItemPath, true);
             }
             catch (Exception e)

@@ -43,7 +43,7 @@ namespace belravo.Mobile.RAPISync.Store
 
                     foreach (DriveInfo drive in drives)
                     {
-                        if (string.Compare(Path.GetPathRoot(drive.RootDirectory.FullName), root, true) == 0)
+                        if (string.Compare(drive.RootDirectory.FullName, root, true) == 0)
                         {
                             m_MyDrive = drive;
                             break;
