@@ -14,7 +14,7 @@ namespace OpenNETCF.Desktop.Communication
         #region Constants
 
         /// <summary>Environment variable naming the folder that plays the device</summary>
-        public const string DEVICE_ROOT_VARIABLE = "RAPI_DEVICE_ROOT";
+        private const string DEVICE_ROOT_VARIABLE = "RAPI_DEVICE_ROOT";
 
         #endregion
 
