@@ -16,6 +16,9 @@ namespace OpenNETCF.Desktop.Communication
         /// <summary>Environment variable naming the folder that plays the device</summary>
         private const string DEVICE_ROOT_VARIABLE = "RAPI_DEVICE_ROOT";
 
+        /// <summary>Separators of a device path</summary>
+        private static readonly char[] DEVICE_PATH_SEPS = new char[] { '\\', '/' };
+
         #endregion
 
         #region Private Fields
@@ -65,7 +68,7 @@ namespace OpenNETCF.Desktop.Communication
         /// </summary>
         public FileList EnumFiles(string i_Pattern)
         {
-            int separator = i_Pattern.LastIndexOfAny(new char[] { '\\', '/' });
+            int separator = i_Pattern.LastIndexOfAny(DEVICE_PATH_SEPS);
             string folder = MapPath(i_Pattern.Substring(0, separator + 1));
             string mask = i_Pattern.Substring(separator + 1);
 
@@ -143,7 +146,7 @@ namespace OpenNETCF.Desktop.Communication
         {
             string path = Environment.GetEnvironmentVariable(DEVICE_ROOT_VARIABLE);
 
-            foreach (string part in i_DevicePath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string part in i_DevicePath.Split(DEVICE_PATH_SEPS, StringSplitOptions.RemoveEmptyEntries))
             {
                 path = Path.Combine(path, part);
             }
