@@ -35,6 +35,7 @@ namespace belravo.Mobile.RAPISync
         {
             string defaultProfileFile = Path.Combine(Configuration.DefaultProfilePath, DEFAULT_PROFILE_FILE);
             BatchProfile batch;
+            BatchProfile saved = null;
 
             try
             {
@@ -60,7 +61,7 @@ namespace belravo.Mobile.RAPISync
                         batch.Profiles.Add(BatchProfile.LoadProfile(i_Args));
                     }
 
-                    KeepInDefaultProfile(batch, defaultProfileFile);
+                    saved = KeepInDefaultProfile(batch, defaultProfileFile);
                 }
             }
             catch (Exception ex)
@@ -87,6 +88,12 @@ namespace belravo.Mobile.RAPISync
 
             Console.CancelKeyPress -= cancelHandler;
 
+            // written after the run: saving initializes the stores, which would keep what they saw before it
+            if (saved != null)
+            {
+                saved.SaveToFile(defaultProfileFile);
+            }
+
             int exitCode = 0;
 
             foreach (Profile profile in batch.Profiles)
@@ -107,10 +114,11 @@ namespace belravo.Mobile.RAPISync
         #region Helper Functions
 
         /// <summary>
-        /// Puts each named profile of the batch into the default profile file, in place of 
+        /// Puts each named profile of the batch into the profiles of the default profile file, in place of 
         /// the saved profile of the same name, whose ProfileID it takes over (so its copy once history is found again).
         /// </summary>
-        private static void KeepInDefaultProfile(BatchProfile i_Batch, string i_DefaultProfileFile)
+        /// <returns>the profiles to write to the default profile file after the run</returns>
+        private static BatchProfile KeepInDefaultProfile(BatchProfile i_Batch, string i_DefaultProfileFile)
         {
             BatchProfile saved = File.Exists(i_DefaultProfileFile) ? BatchProfile.LoadFromFile(i_DefaultProfileFile) : new BatchProfile();
 
@@ -134,7 +142,7 @@ namespace belravo.Mobile.RAPISync
                 }
             }
 
-            saved.SaveToFile(i_DefaultProfileFile);
+            return saved;
         }
 
         #endregion

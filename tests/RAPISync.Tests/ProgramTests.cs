@@ -40,17 +40,17 @@ namespace belravo.Mobile.RAPISync.Tests
         {
             using (TempFolder temp = new TempFolder())
             {
-                string source = temp.Folder("A");
+                string source = temp.Folder("A"), created = Path.Combine(temp.Folder("batch"), "C");
                 TempFolder.Write(source, "a.txt", "a", TempFolder.OLD_TIME);
                 string batchFile = TempFolder.Write(temp.Folder("batch"), "batch.txt",
-                    "rem two profiles\n" + source + "," + temp.Folder("B") + ",-o,P1\n" + source + "," + temp.Folder("C") + ",-b\n",
+                    "rem the second profile reads what the first creates\n" + source + "," + created + ",-o,P1\n" + created + "," + temp.Folder("B") + ",-b,P2\n",
                     TempFolder.OLD_TIME);
 
                 Assert.Equal(0, Program.Main(new string[] { batchFile }));
 
+                Assert.True(File.Exists(Path.Combine(created, "a.txt")));
                 Assert.True(File.Exists(Path.Combine(temp.Folder("B"), "a.txt")));
-                Assert.True(File.Exists(Path.Combine(temp.Folder("C"), "a.txt")));
-                Assert.Single(BatchProfile.LoadFromFile(DefaultProfileFile).Profiles);
+                Assert.Equal(2, BatchProfile.LoadFromFile(DefaultProfileFile).Profiles.Count);
             }
         }
 
