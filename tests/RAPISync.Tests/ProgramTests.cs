@@ -43,14 +43,14 @@ namespace belravo.Mobile.RAPISync.Tests
                 string source = temp.Folder("A"), created = Path.Combine(temp.Folder("batch"), "C");
                 TempFolder.Write(source, "a.txt", "a", TempFolder.OLD_TIME);
                 string batchFile = TempFolder.Write(temp.Folder("batch"), "batch.txt",
-                    "rem the second profile reads what the first creates\n" + source + "," + created + ",-o,P1\n" + created + "," + temp.Folder("B") + ",-b,P2\n",
+                    "rem the second profile reads what the first creates\n" + source + "," + created + ",-o\n" + created + "," + temp.Folder("B") + ",-b,P2\n",
                     TempFolder.OLD_TIME);
 
                 Assert.Equal(0, Program.Main(new string[] { batchFile }));
 
                 Assert.True(File.Exists(Path.Combine(created, "a.txt")));
                 Assert.True(File.Exists(Path.Combine(temp.Folder("B"), "a.txt")));
-                Assert.Equal(2, BatchProfile.LoadFromFile(DefaultProfileFile).Profiles.Count);
+                Assert.Single(BatchProfile.LoadFromFile(DefaultProfileFile).Profiles);
             }
         }
 
