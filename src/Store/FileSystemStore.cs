@@ -154,10 +154,11 @@ namespace belravo.Mobile.RAPISync.Store
             }
             catch (UnauthorizedAccessException e)
             {
+                ex = e;
                 if (i_destination.IsReadOnly)
                 {
                     // re-throw a custom exception with a readable error message
-                    throw new UnauthorizedAccessException(e.Message + " The item is marked as READ ONLY!");
+                    ex = new UnauthorizedAccessException(e.Message + " The item is marked as READ ONLY!");
                 }
             }
             catch (Exception e)
