@@ -40,18 +40,23 @@ namespace belravo.Mobile.RAPISync.Core
                 char[] sep = { ',' };
                 string[] tokens = i_data.Split(sep);
 
-                m_ItemDate = DateTime.Parse(tokens[0].Trim());
-                m_SourcePath = tokens[1].Trim();
+                // the path may hold commas: the type and the I or U mark are the last tokens
+                int typeIndex = tokens.Length - 1;
+                if (typeIndex > 2 && (tokens[typeIndex].Trim() == "I" || tokens[typeIndex].Trim() == "U"))
+                    typeIndex--;
 
-                if (tokens[2].Trim() == "S")
+                m_ItemDate = DateTime.Parse(tokens[0].Trim());
+                m_SourcePath = string.Join(",", tokens, 1, typeIndex - 1).Trim();
+
+                if (tokens[typeIndex].Trim() == "S")
                     m_ItemType = EntryType.Source;
                 else
                     m_ItemType = EntryType.Destination;
 
-                if (tokens.Length > 3 && tokens[3].Trim() == "I")
+                if (tokens.Length > typeIndex + 1 && tokens[typeIndex + 1].Trim() == "I")
                     m_Ignored = true;
                 
-                if (tokens.Length > 3 && tokens[3].Trim() == "U")
+                if (tokens.Length > typeIndex + 1 && tokens[typeIndex + 1].Trim() == "U")
                     m_Unchanged = true;
 
             }

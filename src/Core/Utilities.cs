@@ -6,7 +6,7 @@ namespace belravo.Mobile.RAPISync.Core
     {
         public static bool AreEqual(DateTime i_lhs, DateTime i_rhs)
         {
-            if (Math.Abs(Math.Floor((i_lhs - i_rhs).TotalSeconds)) > 0)
+            if (Math.Floor(Math.Abs((i_lhs - i_rhs).TotalSeconds)) > 0)
             {
                 return false;
             }

@@ -74,13 +74,17 @@ namespace belravo.Mobile.RAPISync.Tests
             {
                 string source = temp.Folder("A"), destination = temp.Folder("B");
                 TempFolder.Write(source, "a.txt", "a", TempFolder.OLD_TIME);
-                string copied = Path.Combine(destination, "a.txt");
+                TempFolder.Write(source, "b, c.txt", "b", TempFolder.OLD_TIME);
+                string copied = Path.Combine(destination, "a.txt"), comma = Path.Combine(destination, "b, c.txt");
                 Profile profile = Load(source, destination, "-o", "P3", "-h");
 
                 profile.Run();
                 File.Delete(copied);
+                File.Delete(comma);
                 profile.Run();
                 Assert.False(File.Exists(copied));
+                Assert.False(File.Exists(comma));
+                Assert.True(Utilities.AreEqual(TempFolder.OLD_TIME, TempFolder.OLD_TIME.AddSeconds(0.5)));
 
                 profile.CleanHistory();
                 profile.Run();
@@ -127,6 +131,25 @@ namespace belravo.Mobile.RAPISync.Tests
 
                 Assert.False(File.Exists(Path.Combine(destination, "a.txt")));
                 Assert.True(File.Exists(Path.Combine(destination, "only.txt")));
+            }
+        }
+
+        [Fact]
+        public void DeleteDeniedAccess_FailsTheItemAndTellsAfterDelete()
+        {
+            using (TempFolder temp = new TempFolder())
+            {
+                string destination = temp.Folder("B");
+                TempFolder.Write(destination, "only.txt", "only", TempFolder.OLD_TIME);
+                Profile profile = Load(temp.Folder("A"), destination, "-o", "P8");
+                Exception told = null;
+                profile.BeforeDelete += delegate(IFileStore i_Store, StoreItem i_Item) { throw new UnauthorizedAccessException("denied"); };
+                profile.AfterDelete += delegate(IFileStore i_Store, StoreItem i_Item, Exception i_Exception) { told = i_Exception; };
+
+                profile.Run();
+
+                Assert.Equal(Profile.State.Failed, profile.ProfileState);
+                Assert.IsType<UnauthorizedAccessException>(told);
             }
         }
 
