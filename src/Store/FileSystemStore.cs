@@ -213,8 +213,7 @@ namespace belravo.Mobile.RAPISync.Store
 
             string retPath = i_Item.ItemPath.Substring(rootPath.Length);
 
-            char[] seps = { '/', '\\' };
-            return retPath.Trim(seps);
+            return retPath.Trim(StoreItem.DIR_SEPS);
         }
 
         public void Refresh()
