@@ -199,12 +199,11 @@ namespace belravo.Mobile.RAPISync.Store
 			String[] splits = path.Split(StoreItem.DIR_SEPS);
 			//Now create the directories, I assume that callee has taken care of all network drives and stuff
 			path = string.Empty + Path.DirectorySeparatorChar;
-			for(int i=0;i!=splits.Length;)
+			for(int i=0;i!=splits.Length;++i)
 			{
 				path = Path.Combine(path,splits[i]);
 				if (i_handle.DeviceFileExists(path)==false)
 					i_handle.CreateDeviceDirectory(path);
-				++i;
 			}
 		}
 
