@@ -387,10 +387,10 @@ namespace belravo.Mobile.RAPISync.Core
             if (!m_SubscribedToSource)
             {
                 // subscribe to demand!
-                srcStore.BeforeCopy += new OnBeforeCopy(srcStore_BeforeCopy);
-                srcStore.AfterCopy += new OnAfterCopy(srcStore_AfterCopy);
-                srcStore.BeforeDelete += new OnBeforeDelete(srcStore_BeforeDelete);
-                srcStore.AfterDelete += new OnAfterDelete(srcStore_AfterDelete);
+                srcStore.BeforeCopy += new OnBeforeCopy(store_BeforeCopy);
+                srcStore.AfterCopy += new OnAfterCopy(store_AfterCopy);
+                srcStore.BeforeDelete += new OnBeforeDelete(store_BeforeDelete);
+                srcStore.AfterDelete += new OnAfterDelete(store_AfterDelete);
 
                 m_SubscribedToSource = true;
             }
@@ -398,10 +398,10 @@ namespace belravo.Mobile.RAPISync.Core
             if (!m_SubscribedToDestination)
             {
                 // subscribe to demand!
-                destStore.BeforeCopy += new OnBeforeCopy(srcStore_BeforeCopy);
-                destStore.AfterCopy += new OnAfterCopy(srcStore_AfterCopy);
-                destStore.BeforeDelete += new OnBeforeDelete(srcStore_BeforeDelete);
-                destStore.AfterDelete += new OnAfterDelete(srcStore_AfterDelete);
+                destStore.BeforeCopy += new OnBeforeCopy(store_BeforeCopy);
+                destStore.AfterCopy += new OnAfterCopy(store_AfterCopy);
+                destStore.BeforeDelete += new OnBeforeDelete(store_BeforeDelete);
+                destStore.AfterDelete += new OnAfterDelete(store_AfterDelete);
                 m_SubscribedToDestination = true;
                 
             }
@@ -411,7 +411,7 @@ namespace belravo.Mobile.RAPISync.Core
         /// <summary>
         /// Bubble up the store events
         /// </summary>
-        void srcStore_AfterDelete(IFileStore i_store, StoreItem i_destination, Exception ex)
+        void store_AfterDelete(IFileStore i_store, StoreItem i_destination, Exception ex)
         {
             if (this.AfterDelete != null)
             {
@@ -419,7 +419,7 @@ namespace belravo.Mobile.RAPISync.Core
             }
         }
 
-        bool srcStore_BeforeDelete(IFileStore i_store, StoreItem i_destination)
+        bool store_BeforeDelete(IFileStore i_store, StoreItem i_destination)
         {
             if (this.BeforeDelete != null)
             {
@@ -428,7 +428,7 @@ namespace belravo.Mobile.RAPISync.Core
             return true;
         }
 
-        void srcStore_AfterCopy(IFileStore i_store, StoreItem i_source, StoreItem i_destination, Exception ex)
+        void store_AfterCopy(IFileStore i_store, StoreItem i_source, StoreItem i_destination, Exception ex)
         {
             if (this.AfterCopy != null)
             {
@@ -436,7 +436,7 @@ namespace belravo.Mobile.RAPISync.Core
             }
         }
 
-        bool srcStore_BeforeCopy(IFileStore i_store, StoreItem i_source, StoreItem i_destination)
+        bool store_BeforeCopy(IFileStore i_store, StoreItem i_source, StoreItem i_destination)
         {
             if (this.BeforeCopy != null)
             {
